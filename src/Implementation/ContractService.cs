@@ -1,0 +1,454 @@
+using Microsoft.Extensions.Logging;
+using NormeLor.Frame.Core.Common.Helper;
+using NormeLor.Frame.Core.Common.Model;
+using NormeLor.Frame.Core.Services;
+using NormeLor.Service.Plugin.Config;
+using NormeLor.Service.Plugin.Fadada.DTO;
+using NormeLor.Service.Plugin.Caches;
+
+namespace NormeLor.Service.Plugin.Fadada.Implementation
+{
+    /// <summary>
+    /// 合同相关服务
+    /// </summary>
+    public class ContractService : ServiceBase, IContractService
+    {
+        private readonly IRedisCachesService redisCachesService;
+        private readonly ILogger _logger;
+        private readonly IConfigServerice configServerice;
+        /// <summary>
+        /// Read once per instance in the constructor, so config changes apply only to instances
+        /// created afterwards.
+        /// </summary>
+        private readonly FadadaConfig DealerStatementConfig;
+        /// <summary>
+        /// Relative paths; each is appended to FadadaConfig.ContractReturnUrl, so that base must
+        /// not end with a slash or the URL gets a double slash.
+        /// </summary>
+        private readonly string ContractUrl = $"/Signing/ContractGeneration";
+        private readonly string ContractReturnUrl = $"/Signing/ContractGenerationReturn";
+        private readonly string ContractTemplateUrl = $"/Signing/ContractGenerationTemplate";
+        private readonly string ContractTemplateReturnUrl = $"/Signing/ContractGenerationTemplateReturn";
+        private readonly string ContractTemplateDisplayReturnUrl = $"/Signing/CreateTemplateDisplayContractReturn";
+
+        private readonly string ContractSmsUrl = $"/Signing/ContractSms";
+        private readonly string ContractCancellation = $"/Signing/ContractCancellation";
+        private readonly string ContractInfoUrl = $"/Signing/ContractInfo";
+
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        public ContractService(ILoggerFactory loggerFactory, IConfigServerice _configServerice, IRedisCachesService _redisCachesService)
+        {
+            redisCachesService = _redisCachesService;
+            _logger = loggerFactory.CreateLogger<IContractService>();
+            configServerice = _configServerice;
+            // The config file path is relative; whatever ReadConfig resolves it against decides
+            // which Fadada.json is used.
+            DealerStatementConfig = configServerice.ReadConfig<FadadaConfig>("config/Fadada.json");
+        }
+        /// <summary>
+        /// 批量创建合同提交
+        /// </summary>
+        public async Task<ResultBaseModel> CreatContractAsync(IList<BatchDetailsModel> batchDetails,string BatchAutomaticKey)
+        {
+            var result = new ResultBaseModel();
+            
+            
+            // TimeStamp is local DateTime.Now ticks (100 ns units since year 1), the same kind of
+            // value ShowContract checks on callbacks.
+            var Info = new ContractRequest()
+            {
+                Details = batchDetails,
+                TimeStamp = DateTime.Now.Ticks,
+                Key = DealerStatementConfig.Key,
+                BatchAutomaticKey = BatchAutomaticKey,
+            };
+            // Debug mode: with IsAuthorize on and AuthorizeSent off, nothing is sent and the
+            // caller still gets Success = true, so callers cannot tell a skipped send from a real
+            // one by Success alone.
+            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            {
+                result.Success = true;
+                result.Msg = $"调试模式,不发送!";
+                return result;
+            }
+            // With IsAuthorize on and sending allowed, non-empty config values overwrite ErpCode
+            // and PdfWebUrl on every caller-supplied detail, so the caller's objects are changed
+            // too.
+            if (DealerStatementConfig.IsAuthorize)
+            {
+                // A null Details list throws here; an empty list is sent as an empty batch.
+                foreach (var item in Info.Details)
+                {
+                    if (!string.IsNullOrEmpty(DealerStatementConfig.ErpCode))
+                    {
+                        item.ErpCode = DealerStatementConfig.ErpCode;
+                    }
+                    if (!string.IsNullOrEmpty(DealerStatementConfig.PdfWebUrl))
+                    {
+                        item.PdfWebUrl = DealerStatementConfig.PdfWebUrl;
+                    }
+                }
+            }
+            // The whole request, including Key and TimeStamp, is encrypted with EncryptKey, then
+            // the encrypted object is serialized as the post body.
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
+            var Url = DealerStatementConfig.ContractReturnUrl + ContractUrl;
+            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            // Success here means the HTTP call succeeded; the gateway's own result object is
+            // returned as it stands, whatever its own Success says.
+            if (reqlyRetun.Success)
+            {
+                result = reqlyRetun.Value;
+            }
+            else
+            {
+                // The log holds the unencrypted request, including Key and every detail, for
+                // troubleshooting a failed post.
+                _logger.LogError($"ContractService-CreatContractAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
+                result.Msg = reqlyRetun.Msg;
+                // On failure result keeps Success = false from its constructor and carries only
+                // the transport's Msg and Code.
+                result.Code = reqlyRetun?.Code;
+            }
+            return result;
+        }
+        /// <summary>
+        /// 批量创建合同单个回传提交
+        /// </summary>
+        public async Task<ResultBaseModel> CreatContractReturnAsync(BatchDetailsModel batchDetail,string BatchAutomaticKey)
+        {
+            var result = new ResultBaseModel();
+
+
+            var Info = new ContractReturnRequest()
+            {
+                Details = batchDetail,
+                TimeStamp = DateTime.Now.Ticks,
+                Key = DealerStatementConfig.Key,
+                BatchAutomaticKey = BatchAutomaticKey,
+            };
+            // Same debug short-circuit as the batch call: reports success without sending.
+            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            {
+                result.Success = true;
+                result.Msg = $"调试模式,不发送!";
+                return result;
+            }
+            if (DealerStatementConfig.IsAuthorize)
+            {
+                // Overwrites the caller's single detail in place; a null batchDetail throws here
+                // only when IsAuthorize is on.
+                if (!string.IsNullOrEmpty(DealerStatementConfig.ErpCode))
+                {
+                    Info.Details.ErpCode = DealerStatementConfig.ErpCode;
+                }
+                if (!string.IsNullOrEmpty(DealerStatementConfig.PdfWebUrl))
+                {
+                    Info.Details.PdfWebUrl = DealerStatementConfig.PdfWebUrl;
+                }
+            }
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
+            var Url = DealerStatementConfig.ContractReturnUrl + ContractReturnUrl;
+            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (reqlyRetun.Success)
+            {
+                result = reqlyRetun.Value;
+            }
+            else
+            {
+                _logger.LogError($"ContractService-CreatContractReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
+                result.Msg = reqlyRetun.Msg;
+                result.Code = reqlyRetun?.Code;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 批量创建合同提交
+        /// </summary>
+        public async Task<ResultBaseModel> CreatContractTemplateAsync(IList<ContractBatchTemplateModel> batchDetails, string BatchAutomaticKey)
+        {
+            var result = new ResultBaseModel();
+
+
+            var Info = new SigningTemplateRequest()
+            {
+                Details = batchDetails,
+                TimeStamp = DateTime.Now.Ticks,
+                Key = DealerStatementConfig.Key,
+                BatchAutomaticKey = BatchAutomaticKey,
+            };
+            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            {
+                result.Success = true;
+                result.Msg = $"调试模式,不发送!";
+                return result;
+            }
+            // Template details get only ErpCode overridden; templates carry Parameters and Mobile
+            // instead of a PdfWebUrl.
+            if (DealerStatementConfig.IsAuthorize)
+            {
+                foreach (var item in Info.Details)
+                {
+                    if (!string.IsNullOrEmpty(DealerStatementConfig.ErpCode))
+                    {
+                        item.ErpCode = DealerStatementConfig.ErpCode;
+                    }
+                }
+            }
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
+            var Url = DealerStatementConfig.ContractReturnUrl + ContractTemplateUrl;
+            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (reqlyRetun.Success)
+            {
+                result = reqlyRetun.Value;
+            }
+            else
+            {
+                // Logs under the CreatContractAsync name, so a failure here is told apart from the
+                // plain batch call only by the Url in the message.
+                _logger.LogError($"ContractService-CreatContractAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
+                result.Msg = reqlyRetun.Msg;
+                result.Code = reqlyRetun?.Code;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 批量创建合同单个回传提交
+        /// </summary>
+        public async Task<ResultBaseModel> CreatContractTemplateReturnAsync(ContractBatchTemplateModel batchDetail, string BatchAutomaticKey)
+        {
+            var result = new ResultBaseModel();
+
+
+            var Info = new SigningTemplateReturnRequest()
+            {
+                Details = batchDetail,
+                TimeStamp = DateTime.Now.Ticks,
+                Key = DealerStatementConfig.Key,
+                BatchAutomaticKey = BatchAutomaticKey,
+            };
+            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            {
+                result.Success = true;
+                result.Msg = $"调试模式,不发送!";
+                return result;
+            }
+            // Single template send: ErpCode is overridden only when IsAuthorize is on and a code
+            // is configured.
+            if (DealerStatementConfig.IsAuthorize && !string.IsNullOrEmpty(DealerStatementConfig.ErpCode))
+            {
+                Info.Details.ErpCode = DealerStatementConfig.ErpCode;
+            }
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
+            var Url = DealerStatementConfig.ContractReturnUrl + ContractTemplateReturnUrl;
+            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (reqlyRetun.Success)
+            {
+                result = reqlyRetun.Value;
+            }
+            else
+            {
+                _logger.LogError($"ContractService-CreatContractTemplateReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
+                result.Msg = reqlyRetun.Msg;
+                result.Code = reqlyRetun?.Code;
+            }
+            return result;
+        }
+
+        
+        #region 参考示范合同生成服务
+        /// <summary>
+        /// 批量创建合同单个回传提交
+        /// </summary>
+        public async Task<ResultBaseModel> CreatContractTemplateDisplayReturnAsync(ContractBatchTemplateModel batchDetail, string BatchAutomaticKey)
+        {
+            var result = new ResultBaseModel();
+
+
+            var Info = new SigningTemplateReturnRequest()
+            {
+                Details = batchDetail,
+                TimeStamp = DateTime.Now.Ticks,
+                Key = DealerStatementConfig.Key,
+                BatchAutomaticKey = BatchAutomaticKey,
+            };
+            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            {
+                result.Success = true;
+                result.Msg = $"调试模式,不发送!";
+                return result;
+            }
+            // The demonstration variant uses DisplayErpCode instead of ErpCode and posts to its
+            // own endpoint.
+            if (DealerStatementConfig.IsAuthorize && !string.IsNullOrEmpty(DealerStatementConfig.DisplayErpCode))
+            {
+                Info.Details.ErpCode = DealerStatementConfig.DisplayErpCode;
+            }
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
+            var Url = DealerStatementConfig.ContractReturnUrl + ContractTemplateDisplayReturnUrl;
+            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (reqlyRetun.Success)
+            {
+                result = reqlyRetun.Value;
+            }
+            else
+            {
+                _logger.LogError($"ContractService-CreatContractTemplateDisplayReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
+                result.Msg = reqlyRetun.Msg;
+                result.Code = reqlyRetun?.Code;
+            }
+            return result;
+        }
+        #endregion
+
+        /// <summary>
+        /// 合同签署回调解密
+        /// </summary>
+        public ResultBaseTModel<IList<ContractSigningModel>> ShowContract(ReceiptEncryptModel encrypt)
+        {
+            var result = new ResultBaseTModel<IList<ContractSigningModel>>();
+            var reqly = EncryptServerHelper.ResultEncrypt<SigningReqly>(encrypt, DealerStatementConfig.EncryptKey);
+            // A null result or negative timestamp is treated as a decryption failure.
+            if (reqly != null && reqly.TimeStamp >= 0)
+            {
+                // Rejects callbacks whose timestamp fails CheckTicks with limit 10; this expects
+                // the sender to stamp with the same tick clock used for outgoing requests.
+                if (!DayTimeHelper.CheckTicks(reqly.TimeStamp, 10))
+                {
+                    // Success stays false and Value stays unset on a stale callback.
+                    result.Msg = "时间超时";
+                    return result;
+                }
+                result.Success = true;
+                // Details may be null if the callback carried none; Success is still true.
+                result.Value = reqly.Details;
+                
+            }
+            else
+            {
+                result.Msg = $"解密失败!";
+            }
+            
+            return result;
+        }
+        /// <summary>
+        /// 签署短信
+        /// </summary>
+        public async Task<ResultBaseModel> CreatContractSmsAsync(IList<BatchDetailsSmsModel> batchDetails)
+        {
+            var result = new ResultBaseModel();
+            var Info = new ContractSmsRequest()
+            {
+                Details = batchDetails,
+                TimeStamp = DateTime.Now.Ticks,
+                Key = DealerStatementConfig.Key,
+            };
+            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            {
+                result.Success = true;
+                result.Msg = $"调试模式,不发送!";
+                return result;
+            }
+            // Status 2 is rewritten to 6 before sending, in place on the caller's objects. Unlike
+            // the create calls, this runs regardless of IsAuthorize.
+            foreach (var item in Info.Details)
+            {
+                if (item.Status == 2)
+                {
+                    item.Status = 6;
+                }
+            }
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
+            var Url = DealerStatementConfig.ContractReturnUrl + ContractSmsUrl;
+            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (reqlyRetun.Success)
+            {
+                result = reqlyRetun.Value;
+            }
+            else
+            {
+                _logger.LogError($"ContractService-CreatContractSmsAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
+                result.Msg = reqlyRetun.Msg;
+                result.Code = reqlyRetun?.Code;
+            }
+            return result;
+        }
+        /// <summary>
+        /// 批量创建合同作废
+        /// </summary>
+        public async Task<ResultBaseModel> CreatContractCancellationAsync(BatchDetailsCancellationModel batchDetails)
+        {
+            var result = new ResultBaseModel();
+            // Cancellation takes one contract but the gateway request takes a list, so it is
+            // wrapped in a one-item list.
+            var Details = new List<BatchDetailsCancellationModel>() { batchDetails };
+            var Info = new CancellationRequest()
+            {
+                Details = Details,
+                TimeStamp = DateTime.Now.Ticks,
+                Key = DealerStatementConfig.Key,
+            };
+            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            {
+                result.Success = true;
+                result.Msg = $"调试模式,不发送!";
+                return result;
+            }
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
+            var Url = DealerStatementConfig.ContractReturnUrl + ContractCancellation;
+            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (reqlyRetun.Success)
+            {
+                result = reqlyRetun.Value;
+            }
+            else
+            {
+                _logger.LogError($"ContractService-CreatContractCancellationAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
+                result.Msg = reqlyRetun.Msg;
+                result.Code = reqlyRetun?.Code;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 合同签署详情
+        /// </summary>
+        public async Task<ResultBaseModel> ShowContractInfoAsync(string OriginalContractCode)
+        {
+            var result = new ResultBaseModel();
+            var Info = new SigningInfoRequest()
+            {
+                OriginalContractCode = OriginalContractCode,
+                TimeStamp = DateTime.Now.Ticks,
+                Key = DealerStatementConfig.Key,
+            };
+            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            {
+                result.Success = true;
+                result.Msg = $"调试模式,不发送!";
+                return result;
+            }
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
+            var Url = DealerStatementConfig.ContractReturnUrl + ContractInfoUrl;
+            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (reqlyRetun.Success)
+            {
+                result = reqlyRetun.Value;
+            }
+            else
+            {
+                // Logs under the CreatContractInfoAsync name although the method is
+                // ShowContractInfoAsync.
+                _logger.LogError($"ContractService-CreatContractInfoAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
+                result.Msg = reqlyRetun.Msg;
+                result.Code = reqlyRetun?.Code;
+            }
+            return result;
+        }
+
+    }
+}
