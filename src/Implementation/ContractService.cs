@@ -20,7 +20,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
         /// Read once per instance in the constructor, so config changes apply only to instances
         /// created afterwards.
         /// </summary>
-        private readonly FadadaConfig DealerStatementConfig;
+        private readonly FadadaConfig fadadaConfig;
         /// <summary>
         /// Relative paths; each is appended to FadadaConfig.ContractReturnUrl, so that base must
         /// not end with a slash or the URL gets a double slash.
@@ -45,7 +45,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             configServerice = _configServerice;
             // The config file path is relative; whatever ReadConfig resolves it against decides
             // which Fadada.json is used.
-            DealerStatementConfig = configServerice.ReadConfig<FadadaConfig>("config/Fadada.json");
+            fadadaConfig = configServerice.ReadConfig<FadadaConfig>("config/Fadada.json");
         }
         /// <summary>
         /// 批量创建合同提交
@@ -61,13 +61,13 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 Details = batchDetails,
                 TimeStamp = DateTime.Now.Ticks,
-                Key = DealerStatementConfig.Key,
+                Key = fadadaConfig.Key,
                 BatchAutomaticKey = BatchAutomaticKey,
             };
             // Debug mode: with IsAuthorize on and AuthorizeSent off, nothing is sent and the
             // caller still gets Success = true, so callers cannot tell a skipped send from a real
             // one by Success alone.
-            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            if (fadadaConfig.IsAuthorize && !fadadaConfig.AuthorizeSent)
             {
                 result.Success = true;
                 result.Msg = $"调试模式,不发送!";
@@ -76,25 +76,25 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             // With IsAuthorize on and sending allowed, non-empty config values overwrite ErpCode
             // and PdfWebUrl on every caller-supplied detail, so the caller's objects are changed
             // too.
-            if (DealerStatementConfig.IsAuthorize)
+            if (fadadaConfig.IsAuthorize)
             {
                 // A null Details list throws here; an empty list is sent as an empty batch.
                 foreach (var item in Info.Details)
                 {
-                    if (!string.IsNullOrEmpty(DealerStatementConfig.ErpCode))
+                    if (!string.IsNullOrEmpty(fadadaConfig.ErpCode))
                     {
-                        item.ErpCode = DealerStatementConfig.ErpCode;
+                        item.ErpCode = fadadaConfig.ErpCode;
                     }
-                    if (!string.IsNullOrEmpty(DealerStatementConfig.PdfWebUrl))
+                    if (!string.IsNullOrEmpty(fadadaConfig.PdfWebUrl))
                     {
-                        item.PdfWebUrl = DealerStatementConfig.PdfWebUrl;
+                        item.PdfWebUrl = fadadaConfig.PdfWebUrl;
                     }
                 }
             }
             // The whole request, including Key and TimeStamp, is encrypted with EncryptKey, then
             // the encrypted object is serialized as the post body.
-            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
-            var Url = DealerStatementConfig.ContractReturnUrl + ContractUrl;
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
+            var Url = fadadaConfig.ContractReturnUrl + ContractUrl;
             var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
             // Success here means the HTTP call succeeded; the gateway's own result object is
             // returned as it stands, whatever its own Success says.
@@ -126,31 +126,31 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 Details = batchDetail,
                 TimeStamp = DateTime.Now.Ticks,
-                Key = DealerStatementConfig.Key,
+                Key = fadadaConfig.Key,
                 BatchAutomaticKey = BatchAutomaticKey,
             };
             // Same debug short-circuit as the batch call: reports success without sending.
-            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            if (fadadaConfig.IsAuthorize && !fadadaConfig.AuthorizeSent)
             {
                 result.Success = true;
                 result.Msg = $"调试模式,不发送!";
                 return result;
             }
-            if (DealerStatementConfig.IsAuthorize)
+            if (fadadaConfig.IsAuthorize)
             {
                 // Overwrites the caller's single detail in place; a null batchDetail throws here
                 // only when IsAuthorize is on.
-                if (!string.IsNullOrEmpty(DealerStatementConfig.ErpCode))
+                if (!string.IsNullOrEmpty(fadadaConfig.ErpCode))
                 {
-                    Info.Details.ErpCode = DealerStatementConfig.ErpCode;
+                    Info.Details.ErpCode = fadadaConfig.ErpCode;
                 }
-                if (!string.IsNullOrEmpty(DealerStatementConfig.PdfWebUrl))
+                if (!string.IsNullOrEmpty(fadadaConfig.PdfWebUrl))
                 {
-                    Info.Details.PdfWebUrl = DealerStatementConfig.PdfWebUrl;
+                    Info.Details.PdfWebUrl = fadadaConfig.PdfWebUrl;
                 }
             }
-            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
-            var Url = DealerStatementConfig.ContractReturnUrl + ContractReturnUrl;
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
+            var Url = fadadaConfig.ContractReturnUrl + ContractReturnUrl;
             var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
             if (reqlyRetun.Success)
             {
@@ -177,10 +177,10 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 Details = batchDetails,
                 TimeStamp = DateTime.Now.Ticks,
-                Key = DealerStatementConfig.Key,
+                Key = fadadaConfig.Key,
                 BatchAutomaticKey = BatchAutomaticKey,
             };
-            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            if (fadadaConfig.IsAuthorize && !fadadaConfig.AuthorizeSent)
             {
                 result.Success = true;
                 result.Msg = $"调试模式,不发送!";
@@ -188,18 +188,18 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             }
             // Template details get only ErpCode overridden; templates carry Parameters and Mobile
             // instead of a PdfWebUrl.
-            if (DealerStatementConfig.IsAuthorize)
+            if (fadadaConfig.IsAuthorize)
             {
                 foreach (var item in Info.Details)
                 {
-                    if (!string.IsNullOrEmpty(DealerStatementConfig.ErpCode))
+                    if (!string.IsNullOrEmpty(fadadaConfig.ErpCode))
                     {
-                        item.ErpCode = DealerStatementConfig.ErpCode;
+                        item.ErpCode = fadadaConfig.ErpCode;
                     }
                 }
             }
-            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
-            var Url = DealerStatementConfig.ContractReturnUrl + ContractTemplateUrl;
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
+            var Url = fadadaConfig.ContractReturnUrl + ContractTemplateUrl;
             var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
             if (reqlyRetun.Success)
             {
@@ -228,10 +228,10 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 Details = batchDetail,
                 TimeStamp = DateTime.Now.Ticks,
-                Key = DealerStatementConfig.Key,
+                Key = fadadaConfig.Key,
                 BatchAutomaticKey = BatchAutomaticKey,
             };
-            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            if (fadadaConfig.IsAuthorize && !fadadaConfig.AuthorizeSent)
             {
                 result.Success = true;
                 result.Msg = $"调试模式,不发送!";
@@ -239,12 +239,12 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             }
             // Single template send: ErpCode is overridden only when IsAuthorize is on and a code
             // is configured.
-            if (DealerStatementConfig.IsAuthorize && !string.IsNullOrEmpty(DealerStatementConfig.ErpCode))
+            if (fadadaConfig.IsAuthorize && !string.IsNullOrEmpty(fadadaConfig.ErpCode))
             {
-                Info.Details.ErpCode = DealerStatementConfig.ErpCode;
+                Info.Details.ErpCode = fadadaConfig.ErpCode;
             }
-            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
-            var Url = DealerStatementConfig.ContractReturnUrl + ContractTemplateReturnUrl;
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
+            var Url = fadadaConfig.ContractReturnUrl + ContractTemplateReturnUrl;
             var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
             if (reqlyRetun.Success)
             {
@@ -273,10 +273,10 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 Details = batchDetail,
                 TimeStamp = DateTime.Now.Ticks,
-                Key = DealerStatementConfig.Key,
+                Key = fadadaConfig.Key,
                 BatchAutomaticKey = BatchAutomaticKey,
             };
-            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            if (fadadaConfig.IsAuthorize && !fadadaConfig.AuthorizeSent)
             {
                 result.Success = true;
                 result.Msg = $"调试模式,不发送!";
@@ -284,12 +284,12 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             }
             // The demonstration variant uses DisplayErpCode instead of ErpCode and posts to its
             // own endpoint.
-            if (DealerStatementConfig.IsAuthorize && !string.IsNullOrEmpty(DealerStatementConfig.DisplayErpCode))
+            if (fadadaConfig.IsAuthorize && !string.IsNullOrEmpty(fadadaConfig.DisplayErpCode))
             {
-                Info.Details.ErpCode = DealerStatementConfig.DisplayErpCode;
+                Info.Details.ErpCode = fadadaConfig.DisplayErpCode;
             }
-            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
-            var Url = DealerStatementConfig.ContractReturnUrl + ContractTemplateDisplayReturnUrl;
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
+            var Url = fadadaConfig.ContractReturnUrl + ContractTemplateDisplayReturnUrl;
             var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
             if (reqlyRetun.Success)
             {
@@ -311,7 +311,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
         public ResultBaseTModel<IList<ContractSigningModel>> ShowContract(ReceiptEncryptModel encrypt)
         {
             var result = new ResultBaseTModel<IList<ContractSigningModel>>();
-            var reqly = EncryptServerHelper.ResultEncrypt<SigningReqly>(encrypt, DealerStatementConfig.EncryptKey);
+            var reqly = EncryptServerHelper.ResultEncrypt<SigningReqly>(encrypt, fadadaConfig.EncryptKey);
             // A null result or negative timestamp is treated as a decryption failure.
             if (reqly != null && reqly.TimeStamp >= 0)
             {
@@ -345,9 +345,9 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 Details = batchDetails,
                 TimeStamp = DateTime.Now.Ticks,
-                Key = DealerStatementConfig.Key,
+                Key = fadadaConfig.Key,
             };
-            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            if (fadadaConfig.IsAuthorize && !fadadaConfig.AuthorizeSent)
             {
                 result.Success = true;
                 result.Msg = $"调试模式,不发送!";
@@ -362,8 +362,8 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
                     item.Status = 6;
                 }
             }
-            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
-            var Url = DealerStatementConfig.ContractReturnUrl + ContractSmsUrl;
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
+            var Url = fadadaConfig.ContractReturnUrl + ContractSmsUrl;
             var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
             if (reqlyRetun.Success)
             {
@@ -390,16 +390,16 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 Details = Details,
                 TimeStamp = DateTime.Now.Ticks,
-                Key = DealerStatementConfig.Key,
+                Key = fadadaConfig.Key,
             };
-            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            if (fadadaConfig.IsAuthorize && !fadadaConfig.AuthorizeSent)
             {
                 result.Success = true;
                 result.Msg = $"调试模式,不发送!";
                 return result;
             }
-            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
-            var Url = DealerStatementConfig.ContractReturnUrl + ContractCancellation;
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
+            var Url = fadadaConfig.ContractReturnUrl + ContractCancellation;
             var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
             if (reqlyRetun.Success)
             {
@@ -424,16 +424,16 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 OriginalContractCode = OriginalContractCode,
                 TimeStamp = DateTime.Now.Ticks,
-                Key = DealerStatementConfig.Key,
+                Key = fadadaConfig.Key,
             };
-            if (DealerStatementConfig.IsAuthorize && !DealerStatementConfig.AuthorizeSent)
+            if (fadadaConfig.IsAuthorize && !fadadaConfig.AuthorizeSent)
             {
                 result.Success = true;
                 result.Msg = $"调试模式,不发送!";
                 return result;
             }
-            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, DealerStatementConfig.EncryptKey));
-            var Url = DealerStatementConfig.ContractReturnUrl + ContractInfoUrl;
+            var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
+            var Url = fadadaConfig.ContractReturnUrl + ContractInfoUrl;
             var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
             if (reqlyRetun.Success)
             {
