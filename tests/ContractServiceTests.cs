@@ -107,15 +107,15 @@ namespace NormeLor.Service.Plugin.Fadada.Tests
             var encryptKey = new ConfigServerice().ReadConfig<FadadaConfig>("config/Fadada.json").EncryptKey;
             var details = new List<ContractSigningModel> { new() { OriginalContractCode = "C1", Status = 0, PdfWebUrl = "http://files.local/signed" } };
 
-            var fresh = service.ShowContract(EncryptServerHelper.ShowEncrypt(new SigningReqly { TimeStamp = DateTime.Now.Ticks, Details = details }, encryptKey));
+            var fresh = service.ShowContract(EncryptServerHelper.ShowEncrypt(new SigningReply { TimeStamp = DateTime.Now.Ticks, Details = details }, encryptKey));
             Assert.True(fresh.Success);
             Assert.Equal("C1", Assert.Single(fresh.Value).OriginalContractCode);
 
-            var stale = service.ShowContract(EncryptServerHelper.ShowEncrypt(new SigningReqly { TimeStamp = DateTime.Now.AddMinutes(-11).Ticks, Details = details }, encryptKey));
+            var stale = service.ShowContract(EncryptServerHelper.ShowEncrypt(new SigningReply { TimeStamp = DateTime.Now.AddMinutes(-11).Ticks, Details = details }, encryptKey));
             Assert.False(stale.Success);
             Assert.Equal("时间超时", stale.Msg);
 
-            var otherKey = service.ShowContract(EncryptServerHelper.ShowEncrypt(new SigningReqly { TimeStamp = DateTime.Now.Ticks, Details = details }, "other-key"));
+            var otherKey = service.ShowContract(EncryptServerHelper.ShowEncrypt(new SigningReply { TimeStamp = DateTime.Now.Ticks, Details = details }, "other-key"));
             Assert.False(otherKey.Success);
             Assert.Equal("解密失败!", otherKey.Msg);
         }

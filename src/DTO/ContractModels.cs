@@ -174,7 +174,7 @@ namespace NormeLor.Service.Plugin.Fadada.DTO
     /// <summary>
     /// 合同合同回调
     /// </summary>  
-    public class SigningReqly
+    public class SigningReply
     {
         /// <summary>
         /// Ticks from the sender; ShowContract rejects negative values as a decryption failure and

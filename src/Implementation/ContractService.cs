@@ -95,22 +95,22 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             // the encrypted object is serialized as the post body.
             var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
             var Url = fadadaConfig.ContractReturnUrl + ContractUrl;
-            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            var response = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
             // Success here means the HTTP call succeeded; the gateway's own result object is
             // returned as it stands, whatever its own Success says.
-            if (reqlyRetun.Success)
+            if (response.Success)
             {
-                result = reqlyRetun.Value;
+                result = response.Value;
             }
             else
             {
                 // The log holds the unencrypted request, including Key and every detail, for
                 // troubleshooting a failed post.
-                _logger.LogError($"ContractService-CreatContractAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
-                result.Msg = reqlyRetun.Msg;
+                _logger.LogError($"ContractService-CreatContractAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
+                result.Msg = response.Msg;
                 // On failure result keeps Success = false from its constructor and carries only
                 // the transport's Msg and Code.
-                result.Code = reqlyRetun?.Code;
+                result.Code = response?.Code;
             }
             return result;
         }
@@ -151,16 +151,16 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             }
             var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
             var Url = fadadaConfig.ContractReturnUrl + ContractReturnUrl;
-            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
-            if (reqlyRetun.Success)
+            var response = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (response.Success)
             {
-                result = reqlyRetun.Value;
+                result = response.Value;
             }
             else
             {
-                _logger.LogError($"ContractService-CreatContractReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
-                result.Msg = reqlyRetun.Msg;
-                result.Code = reqlyRetun?.Code;
+                _logger.LogError($"ContractService-CreatContractReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
+                result.Msg = response.Msg;
+                result.Code = response?.Code;
             }
             return result;
         }
@@ -200,18 +200,18 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             }
             var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
             var Url = fadadaConfig.ContractReturnUrl + ContractTemplateUrl;
-            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
-            if (reqlyRetun.Success)
+            var response = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (response.Success)
             {
-                result = reqlyRetun.Value;
+                result = response.Value;
             }
             else
             {
                 // Logs under the CreatContractAsync name, so a failure here is told apart from the
                 // plain batch call only by the Url in the message.
-                _logger.LogError($"ContractService-CreatContractAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
-                result.Msg = reqlyRetun.Msg;
-                result.Code = reqlyRetun?.Code;
+                _logger.LogError($"ContractService-CreatContractAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
+                result.Msg = response.Msg;
+                result.Code = response?.Code;
             }
             return result;
         }
@@ -245,16 +245,16 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             }
             var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
             var Url = fadadaConfig.ContractReturnUrl + ContractTemplateReturnUrl;
-            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
-            if (reqlyRetun.Success)
+            var response = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (response.Success)
             {
-                result = reqlyRetun.Value;
+                result = response.Value;
             }
             else
             {
-                _logger.LogError($"ContractService-CreatContractTemplateReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
-                result.Msg = reqlyRetun.Msg;
-                result.Code = reqlyRetun?.Code;
+                _logger.LogError($"ContractService-CreatContractTemplateReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
+                result.Msg = response.Msg;
+                result.Code = response?.Code;
             }
             return result;
         }
@@ -290,16 +290,16 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             }
             var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
             var Url = fadadaConfig.ContractReturnUrl + ContractTemplateDisplayReturnUrl;
-            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
-            if (reqlyRetun.Success)
+            var response = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (response.Success)
             {
-                result = reqlyRetun.Value;
+                result = response.Value;
             }
             else
             {
-                _logger.LogError($"ContractService-CreatContractTemplateDisplayReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
-                result.Msg = reqlyRetun.Msg;
-                result.Code = reqlyRetun?.Code;
+                _logger.LogError($"ContractService-CreatContractTemplateDisplayReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
+                result.Msg = response.Msg;
+                result.Code = response?.Code;
             }
             return result;
         }
@@ -311,13 +311,13 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
         public ResultBaseTModel<IList<ContractSigningModel>> ShowContract(ReceiptEncryptModel encrypt)
         {
             var result = new ResultBaseTModel<IList<ContractSigningModel>>();
-            var reqly = EncryptServerHelper.ResultEncrypt<SigningReqly>(encrypt, fadadaConfig.EncryptKey);
+            var reply = EncryptServerHelper.ResultEncrypt<SigningReply>(encrypt, fadadaConfig.EncryptKey);
             // A null result or negative timestamp is treated as a decryption failure.
-            if (reqly != null && reqly.TimeStamp >= 0)
+            if (reply != null && reply.TimeStamp >= 0)
             {
                 // Rejects callbacks whose timestamp fails CheckTicks with limit 10; this expects
                 // the sender to stamp with the same tick clock used for outgoing requests.
-                if (!DayTimeHelper.CheckTicks(reqly.TimeStamp, 10))
+                if (!DayTimeHelper.CheckTicks(reply.TimeStamp, 10))
                 {
                     // Success stays false and Value stays unset on a stale callback.
                     result.Msg = "时间超时";
@@ -325,7 +325,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
                 }
                 result.Success = true;
                 // Details may be null if the callback carried none; Success is still true.
-                result.Value = reqly.Details;
+                result.Value = reply.Details;
                 
             }
             else
@@ -364,16 +364,16 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             }
             var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
             var Url = fadadaConfig.ContractReturnUrl + ContractSmsUrl;
-            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
-            if (reqlyRetun.Success)
+            var response = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (response.Success)
             {
-                result = reqlyRetun.Value;
+                result = response.Value;
             }
             else
             {
-                _logger.LogError($"ContractService-CreatContractSmsAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
-                result.Msg = reqlyRetun.Msg;
-                result.Code = reqlyRetun?.Code;
+                _logger.LogError($"ContractService-CreatContractSmsAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
+                result.Msg = response.Msg;
+                result.Code = response?.Code;
             }
             return result;
         }
@@ -400,16 +400,16 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             }
             var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
             var Url = fadadaConfig.ContractReturnUrl + ContractCancellation;
-            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
-            if (reqlyRetun.Success)
+            var response = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (response.Success)
             {
-                result = reqlyRetun.Value;
+                result = response.Value;
             }
             else
             {
-                _logger.LogError($"ContractService-CreatContractCancellationAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
-                result.Msg = reqlyRetun.Msg;
-                result.Code = reqlyRetun?.Code;
+                _logger.LogError($"ContractService-CreatContractCancellationAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
+                result.Msg = response.Msg;
+                result.Code = response?.Code;
             }
             return result;
         }
@@ -434,18 +434,18 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             }
             var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
             var Url = fadadaConfig.ContractReturnUrl + ContractInfoUrl;
-            var reqlyRetun = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
-            if (reqlyRetun.Success)
+            var response = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
+            if (response.Success)
             {
-                result = reqlyRetun.Value;
+                result = response.Value;
             }
             else
             {
                 // Logs under the CreatContractInfoAsync name although the method is
                 // ShowContractInfoAsync.
-                _logger.LogError($"ContractService-CreatContractInfoAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(reqlyRetun)},Url:{Url}");
-                result.Msg = reqlyRetun.Msg;
-                result.Code = reqlyRetun?.Code;
+                _logger.LogError($"ContractService-CreatContractInfoAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
+                result.Msg = response.Msg;
+                result.Code = response?.Code;
             }
             return result;
         }
