@@ -110,7 +110,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
                 result.Msg = response.Msg;
                 // On failure result keeps Success = false from its constructor and carries only
                 // the transport's Msg and Code.
-                result.Code = response?.Code;
+                result.Code = response.Code;
             }
             return result;
         }
@@ -160,7 +160,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 _logger.LogError($"ContractService-CreatContractReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
                 result.Msg = response.Msg;
-                result.Code = response?.Code;
+                result.Code = response.Code;
             }
             return result;
         }
@@ -211,7 +211,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
                 // plain batch call only by the Url in the message.
                 _logger.LogError($"ContractService-CreatContractAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
                 result.Msg = response.Msg;
-                result.Code = response?.Code;
+                result.Code = response.Code;
             }
             return result;
         }
@@ -254,7 +254,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 _logger.LogError($"ContractService-CreatContractTemplateReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
                 result.Msg = response.Msg;
-                result.Code = response?.Code;
+                result.Code = response.Code;
             }
             return result;
         }
@@ -299,7 +299,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 _logger.LogError($"ContractService-CreatContractTemplateDisplayReturnAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
                 result.Msg = response.Msg;
-                result.Code = response?.Code;
+                result.Code = response.Code;
             }
             return result;
         }
@@ -373,7 +373,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 _logger.LogError($"ContractService-CreatContractSmsAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
                 result.Msg = response.Msg;
-                result.Code = response?.Code;
+                result.Code = response.Code;
             }
             return result;
         }
@@ -409,7 +409,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             {
                 _logger.LogError($"ContractService-CreatContractCancellationAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
                 result.Msg = response.Msg;
-                result.Code = response?.Code;
+                result.Code = response.Code;
             }
             return result;
         }
@@ -445,7 +445,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
                 // ShowContractInfoAsync.
                 _logger.LogError($"ContractService-CreatContractInfoAsync:Info:{StringHelper.Serialize(Info)},reqlyRetun:{StringHelper.Serialize(response)},Url:{Url}");
                 result.Msg = response.Msg;
-                result.Code = response?.Code;
+                result.Code = response.Code;
             }
             return result;
         }
