@@ -385,10 +385,9 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
             var result = new ResultBaseModel();
             // Cancellation takes one contract but the gateway request takes a list, so it is
             // wrapped in a one-item list.
-            var Details = new List<BatchDetailsCancellationModel>() { batchDetails };
             var Info = new CancellationRequest()
             {
-                Details = Details,
+                Details = new List<BatchDetailsCancellationModel>() { batchDetails },
                 TimeStamp = DateTime.Now.Ticks,
                 Key = fadadaConfig.Key,
             };
