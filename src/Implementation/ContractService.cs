@@ -32,7 +32,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
         private readonly string ContractTemplateDisplayReturnUrl = $"/Signing/CreateTemplateDisplayContractReturn";
 
         private readonly string ContractSmsUrl = $"/Signing/ContractSms";
-        private readonly string ContractCancellation = $"/Signing/ContractCancellation";
+        private readonly string ContractCancellationUrl = $"/Signing/ContractCancellation";
         private readonly string ContractInfoUrl = $"/Signing/ContractInfo";
 
         /// <summary>
@@ -398,7 +398,7 @@ namespace NormeLor.Service.Plugin.Fadada.Implementation
                 return result;
             }
             var info = StringHelper.Serialize(EncryptServerHelper.ShowEncrypt(Info, fadadaConfig.EncryptKey));
-            var Url = fadadaConfig.ContractReturnUrl + ContractCancellation;
+            var Url = fadadaConfig.ContractReturnUrl + ContractCancellationUrl;
             var response = await WebBaseTHelper.HttpClientPostAsync<ResultBaseModel>(Url, info);
             if (response.Success)
             {
